@@ -1,0 +1,37 @@
+namespace Sellerix.UserRetention.DAL.Models
+{
+    /// <summary>
+    /// The pair of Date and Number is the key.
+    /// </summary>
+    public class Retention
+    {
+        public Retention()
+        {
+        }
+
+        public Retention(int date, int number)
+        {
+            Date = date;
+            Number = number;
+        }
+
+        public Retention(int date, int number, int count) : this(date, number)
+        {
+            Count = count;
+        }
+
+        public int Date { get; private set; }
+
+        public int Number { get; private set; }
+
+        public int Count { get; private set; }
+
+        /// <summary>
+        /// A null count leaves the count as it is.
+        /// </summary>
+        public void Update(int? count)
+        {
+            Count = count ?? Count;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sellerix.DAL.IRepositories
+{
+    public interface IRetentionRepository
+    {
+    }
+}

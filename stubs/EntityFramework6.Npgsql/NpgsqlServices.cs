@@ -1,0 +1,119 @@
+// Stand-in for the EntityFramework6.Npgsql package, which no registry here serves: EF6 provider services
+// for PostgreSQL that hand connections and commands on to the real Npgsql package.
+using System;
+using System.Data.Common;
+using System.Data.Entity.Core;
+using System.Data.Entity.Core.Common;
+using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure.DependencyResolution;
+using System.Data.Entity.Migrations.Sql;
+using System.IO;
+using System.Linq;
+using System.Xml;
+
+namespace Npgsql
+{
+    public class NpgsqlServices : DbProviderServices
+    {
+        public static readonly NpgsqlServices Instance = new NpgsqlServices();
+
+        private NpgsqlServices()
+        {
+            AddDependencyResolver(new SingletonDependencyResolver<Func<MigrationSqlGenerator>>(
+                () => new NpgsqlMigrationSqlGenerator(), "Npgsql"));
+        }
+
+        protected override string GetDbProviderManifestToken(DbConnection connection)
+        {
+            return "PostgreSQL";
+        }
+
+        protected override DbProviderManifest GetDbProviderManifest(string manifestToken)
+        {
+            return new NpgsqlProviderManifest();
+        }
+
+        protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
+        {
+            var command = new NpgsqlCommand();
+            command.CommandText = new NpgsqlSqlGenerator(command.Parameters).Generate(commandTree);
+            foreach (var parameter in commandTree.Parameters)
+            {
+                command.Parameters.Add(new NpgsqlParameter { ParameterName = parameter.Key });
+            }
+            return CreateCommandDefinition(command);
+        }
+
+        protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
+        {
+            return (bool)OnServer(connection, name => "SELECT EXISTS (SELECT 1 FROM pg_database WHERE datname = @name)");
+        }
+
+        protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
+        {
+            OnServer(connection, name => "CREATE DATABASE " + NpgsqlSqlGenerator.Quote(name));
+        }
+
+        /// <summary>
+        /// Runs the statement in the server's maintenance database, with the connection's database name as @name.
+        /// </summary>
+        private static object OnServer(DbConnection connection, Func<string, string> sql)
+        {
+            var builder = new NpgsqlConnectionStringBuilder(connection.ConnectionString);
+            var name = builder.Database;
+            builder.Database = "postgres";
+            using (var maintenance = new NpgsqlConnection(builder.ConnectionString))
+            using (var command = new NpgsqlCommand(sql(name), maintenance))
+            {
+                command.Parameters.AddWithValue("name", name);
+                maintenance.Open();
+                return command.ExecuteScalar();
+            }
+        }
+    }
+
+    internal class NpgsqlProviderManifest : DbXmlEnabledProviderManifest
+    {
+        private const string Constant = "<Unicode DefaultValue=\"true\" Constant=\"true\"/><FixedLength DefaultValue=\"false\" Constant=\"true\"/>";
+
+        private const string Xml =
+            "<ProviderManifest Namespace=\"Npgsql\" xmlns=\"http://schemas.microsoft.com/ado/2006/04/edm/providermanifest\"><Types>" +
+            "<Type Name=\"int4\" PrimitiveTypeKind=\"Int32\"/><Type Name=\"int8\" PrimitiveTypeKind=\"Int64\"/>" +
+            "<Type Name=\"bool\" PrimitiveTypeKind=\"Boolean\"/><Type Name=\"text\" PrimitiveTypeKind=\"String\"><FacetDescriptions>" +
+            "<MaxLength DefaultValue=\"1073741823\" Constant=\"true\"/>" + Constant + "</FacetDescriptions></Type>" +
+            "<Type Name=\"varchar\" PrimitiveTypeKind=\"String\"><FacetDescriptions>" +
+            "<MaxLength Minimum=\"1\" Maximum=\"10485760\" Constant=\"false\"/>" + Constant + "</FacetDescriptions></Type>" +
+            "<Type Name=\"bytea\" PrimitiveTypeKind=\"Binary\"><FacetDescriptions>" +
+            "<MaxLength DefaultValue=\"1073741823\" Constant=\"true\"/><FixedLength DefaultValue=\"false\" Constant=\"true\"/>" +
+            "</FacetDescriptions></Type></Types></ProviderManifest>";
+
+        internal NpgsqlProviderManifest() : base(XmlReader.Create(new StringReader(Xml)))
+        {
+        }
+
+        public override TypeUsage GetEdmType(TypeUsage storeType)
+        {
+            return TypeUsage.CreateDefaultTypeUsage(
+                PrimitiveType.GetEdmPrimitiveType(((PrimitiveType)storeType.EdmType).PrimitiveTypeKind));
+        }
+
+        public override TypeUsage GetStoreType(TypeUsage edmType)
+        {
+            var kind = ((PrimitiveType)edmType.EdmType).PrimitiveTypeKind;
+            if (kind == PrimitiveTypeKind.String && edmType.Facets.TryGetValue("MaxLength", false, out var maxLength)
+                && !maxLength.IsUnbounded && maxLength.Value != null)
+            {
+                return TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["varchar"], true, false, (int)maxLength.Value);
+            }
+            var storeType = GetStoreTypes().FirstOrDefault(type => type.PrimitiveTypeKind == kind)
+                ?? throw new ProviderIncompatibleException("No PostgreSQL type for " + kind);
+            return TypeUsage.CreateDefaultTypeUsage(storeType);
+        }
+
+        protected override XmlReader GetDbInformation(string informationType)
+        {
+            throw new NotSupportedException(informationType);
+        }
+    }
+}
