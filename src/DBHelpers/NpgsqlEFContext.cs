@@ -7,9 +7,6 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.DBHelpers
 {
     public class NpgsqlEFContext : DbContext
     {
-        /// <summary>
-        /// Takes the connection string named NpgsqlEFContext from the application's config.
-        /// </summary>
         public NpgsqlEFContext() : base("name=NpgsqlEFContext")
         {
         }

@@ -1,8 +1,5 @@
 namespace Sellerix.UserRetention.DAL.Models
 {
-    /// <summary>
-    /// The pair of Date and Number is the key.
-    /// </summary>
     public class Retention
     {
         public Retention()
@@ -26,9 +23,6 @@ namespace Sellerix.UserRetention.DAL.Models
 
         public int Count { get; private set; }
 
-        /// <summary>
-        /// A null count leaves the count as it is.
-        /// </summary>
         public void Update(int? count)
         {
             Count = count ?? Count;

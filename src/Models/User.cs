@@ -26,9 +26,6 @@ namespace Sellerix.UserRetention.DAL.Models
 
         public int LastLoginedAtDay { get; private set; }
 
-        /// <summary>
-        /// A null argument leaves its field as it is.
-        /// </summary>
         public void Update(int? createdAt, int? createdAtDay, int? lastLoginedAt, int? lastLoginedAtDay)
         {
             CreatedAt = createdAt ?? CreatedAt;

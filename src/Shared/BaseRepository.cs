@@ -5,9 +5,6 @@ using System.Linq;
 
 namespace Sellerix.DAL.Repositories
 {
-    /// <summary>
-    /// Gives a repository the set of its entity in the context that its RepositoryLibrary hands it.
-    /// </summary>
     public abstract class BaseRepository<TEntity>
         where TEntity : class
     {
@@ -21,9 +18,6 @@ namespace Sellerix.DAL.Repositories
 
     public static class DbContextExtensions
     {
-        /// <summary>
-        /// The entries that the context tracks as added, that is, not saved yet.
-        /// </summary>
         public static IEnumerable<DbEntityEntry<TEntity>> Added<TEntity>(this DbContext context)
             where TEntity : class
         {

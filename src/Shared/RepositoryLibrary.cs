@@ -6,9 +6,6 @@ using Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Repositories;
 
 namespace Sellerix.DAL.Repositories
 {
-    /// <summary>
-    /// Hands out repositories over one context; their changes reach the database only through SaveChanges.
-    /// </summary>
     public class RepositoryLibrary<TContext> : IDisposable
         where TContext : DbContext, new()
     {

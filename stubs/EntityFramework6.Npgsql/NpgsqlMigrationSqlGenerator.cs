@@ -25,23 +25,19 @@ namespace Npgsql
                         "CREATE TABLE " + Name(create.Name) + " (" + string.Join(", ", create.Columns.Select(Column))
                             + ", PRIMARY KEY (" + string.Join(", ", create.PrimaryKey.Columns.Select(NpgsqlSqlGenerator.Quote)) + "))"
                     };
-                case DropTableOperation drop:
-                    return new[] { "DROP TABLE " + Name(drop.Name) };
                 case HistoryOperation history:
                     return history.CommandTrees.Select(tree => new NpgsqlSqlGenerator(null).Generate(tree));
             }
             throw new NotSupportedException(operation.GetType().Name);
         }
 
-        private static string Name(string name)
-        {
-            return string.Join(".", name.Split('.').Select(NpgsqlSqlGenerator.Quote));
-        }
+        private static string Name(string name) =>
+            string.Join(".", name.Split('.').Select(NpgsqlSqlGenerator.Quote));
 
         private string Column(ColumnModel column)
         {
             var type = ProviderManifest.GetStoreType(column.TypeUsage).EdmType.Name;
-            return NpgsqlSqlGenerator.Quote(column.Name) + " " + (type == "varchar" ? type + "(" + column.MaxLength + ")" : type)
+            return NpgsqlSqlGenerator.Quote(column.Name) + " " + type + (column.MaxLength == null ? "" : "(" + column.MaxLength + ")")
                 + (column.IsNullable == false ? " NOT NULL" : "");
         }
     }

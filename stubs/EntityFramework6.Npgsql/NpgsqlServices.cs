@@ -24,15 +24,11 @@ namespace Npgsql
                 () => new NpgsqlMigrationSqlGenerator(), "Npgsql"));
         }
 
-        protected override string GetDbProviderManifestToken(DbConnection connection)
-        {
-            return "PostgreSQL";
-        }
+        protected override string GetDbProviderManifestToken(DbConnection connection) =>
+            "PostgreSQL";
 
-        protected override DbProviderManifest GetDbProviderManifest(string manifestToken)
-        {
-            return new NpgsqlProviderManifest();
-        }
+        protected override DbProviderManifest GetDbProviderManifest(string manifestToken) =>
+            new NpgsqlProviderManifest();
 
         protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
         {
@@ -45,10 +41,8 @@ namespace Npgsql
             return CreateCommandDefinition(command);
         }
 
-        protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
-        {
-            return (bool)OnServer(connection, name => "SELECT EXISTS (SELECT 1 FROM pg_database WHERE datname = @name)");
-        }
+        protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection) =>
+            (bool)OnServer(connection, name => "SELECT EXISTS (SELECT 1 FROM pg_database WHERE datname = @name)");
 
         protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
         {
@@ -75,15 +69,11 @@ namespace Npgsql
 
     internal class NpgsqlProviderManifest : DbXmlEnabledProviderManifest
     {
-        private const string Constant = "<Unicode DefaultValue=\"true\" Constant=\"true\"/><FixedLength DefaultValue=\"false\" Constant=\"true\"/>";
-
         private const string Xml =
             "<ProviderManifest Namespace=\"Npgsql\" xmlns=\"http://schemas.microsoft.com/ado/2006/04/edm/providermanifest\"><Types>" +
             "<Type Name=\"int4\" PrimitiveTypeKind=\"Int32\"/><Type Name=\"int8\" PrimitiveTypeKind=\"Int64\"/>" +
-            "<Type Name=\"bool\" PrimitiveTypeKind=\"Boolean\"/><Type Name=\"text\" PrimitiveTypeKind=\"String\"><FacetDescriptions>" +
-            "<MaxLength DefaultValue=\"1073741823\" Constant=\"true\"/>" + Constant + "</FacetDescriptions></Type>" +
-            "<Type Name=\"varchar\" PrimitiveTypeKind=\"String\"><FacetDescriptions>" +
-            "<MaxLength Minimum=\"1\" Maximum=\"10485760\" Constant=\"false\"/>" + Constant + "</FacetDescriptions></Type>" +
+            "<Type Name=\"varchar\" PrimitiveTypeKind=\"String\"><FacetDescriptions><MaxLength Minimum=\"1\" Maximum=\"10485760\" Constant=\"false\"/>" +
+            "<Unicode DefaultValue=\"true\" Constant=\"true\"/><FixedLength DefaultValue=\"false\" Constant=\"true\"/></FacetDescriptions></Type>" +
             "<Type Name=\"bytea\" PrimitiveTypeKind=\"Binary\"><FacetDescriptions>" +
             "<MaxLength DefaultValue=\"1073741823\" Constant=\"true\"/><FixedLength DefaultValue=\"false\" Constant=\"true\"/>" +
             "</FacetDescriptions></Type></Types></ProviderManifest>";
@@ -92,20 +82,13 @@ namespace Npgsql
         {
         }
 
-        public override TypeUsage GetEdmType(TypeUsage storeType)
-        {
-            return TypeUsage.CreateDefaultTypeUsage(
+        public override TypeUsage GetEdmType(TypeUsage storeType) =>
+            TypeUsage.CreateDefaultTypeUsage(
                 PrimitiveType.GetEdmPrimitiveType(((PrimitiveType)storeType.EdmType).PrimitiveTypeKind));
-        }
 
         public override TypeUsage GetStoreType(TypeUsage edmType)
         {
             var kind = ((PrimitiveType)edmType.EdmType).PrimitiveTypeKind;
-            if (kind == PrimitiveTypeKind.String && edmType.Facets.TryGetValue("MaxLength", false, out var maxLength)
-                && !maxLength.IsUnbounded && maxLength.Value != null)
-            {
-                return TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["varchar"], true, false, (int)maxLength.Value);
-            }
             var storeType = GetStoreTypes().FirstOrDefault(type => type.PrimitiveTypeKind == kind)
                 ?? throw new ProviderIncompatibleException("No PostgreSQL type for " + kind);
             return TypeUsage.CreateDefaultTypeUsage(storeType);

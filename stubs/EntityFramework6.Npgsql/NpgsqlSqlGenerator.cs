@@ -1,5 +1,5 @@
-// Part of the stand-in for the EntityFramework6.Npgsql package: PostgreSQL text for the command trees that EF hands
-// its provider. Values become parameters; without a parameter collection (migrations) they stand as literals.
+// Part of the stand-in for the EntityFramework6.Npgsql package: PostgreSQL text for EF's command trees. Values
+// become parameters, or literals where there is no parameter collection (migrations).
 using System;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
@@ -16,10 +16,8 @@ namespace Npgsql
             this.parameters = parameters;
         }
 
-        internal static string Quote(string name)
-        {
-            return "\"" + name.Replace("\"", "\"\"") + "\"";
-        }
+        internal static string Quote(string name) =>
+            "\"" + name.Replace("\"", "\"\"") + "\"";
 
         internal string Generate(DbCommandTree tree)
         {
@@ -42,10 +40,8 @@ namespace Npgsql
             throw new NotSupportedException(tree.CommandTreeKind.ToString());
         }
 
-        private static string Column(DbExpression property)
-        {
-            return Quote(((DbPropertyExpression)property).Property.Name);
-        }
+        private static string Column(DbExpression property) =>
+            Quote(((DbPropertyExpression)property).Property.Name);
 
         private string From(DbExpression input, string alias)
         {
@@ -61,12 +57,10 @@ namespace Npgsql
                     return Quote(scan.Target.Schema) + "." + Quote(scan.Target.Table ?? scan.Target.Name);
                 case DbFilterExpression filter:
                     return "SELECT * FROM " + From(filter.Input.Expression, filter.Input.VariableName) + " WHERE " + Sql(filter.Predicate);
-                case DbProjectExpression project:
-                    var row = project.Projection as DbNewInstanceExpression;
-                    var columns = row?.ResultType.EdmType is RowType type
-                        ? string.Join(", ", row.Arguments.Select((argument, i) => Sql(argument) + " AS " + Quote(type.Properties[i].Name)))
-                        : Sql(project.Projection);
-                    return "SELECT " + columns + " FROM " + From(project.Input.Expression, project.Input.VariableName);
+                case DbProjectExpression project when project.Projection.ResultType.EdmType is RowType row:
+                    return "SELECT " + string.Join(", ", ((DbNewInstanceExpression)project.Projection).Arguments
+                            .Select((argument, i) => Sql(argument) + " AS " + Quote(row.Properties[i].Name)))
+                        + " FROM " + From(project.Input.Expression, project.Input.VariableName);
                 case DbSortExpression sort:
                     return "SELECT * FROM " + From(sort.Input.Expression, sort.Input.VariableName) + " ORDER BY "
                         + string.Join(", ", sort.SortOrder.Select(key => Sql(key.Expression) + (key.Ascending ? "" : " DESC")));
@@ -87,10 +81,8 @@ namespace Npgsql
                     return "(NOT " + Sql(not.Argument) + ")";
                 case DbIsEmptyExpression empty:
                     return "(NOT EXISTS (" + Sql(empty.Argument) + "))";
-                case DbIsNullExpression isNull:
-                    return "(" + Sql(isNull.Argument) + " IS NULL)";
-                case DbBinaryExpression binary:
-                    return "(" + Sql(binary.Left) + " " + Operator(binary.ExpressionKind) + " " + Sql(binary.Right) + ")";
+                case DbBinaryExpression binary when binary.ExpressionKind == DbExpressionKind.Equals || binary is DbAndExpression:
+                    return "(" + Sql(binary.Left) + (binary is DbAndExpression ? " AND " : " = ") + Sql(binary.Right) + ")";
                 case DbPropertyExpression property:
                     return Sql(property.Instance) + "." + Quote(property.Property.Name);
                 case DbVariableReferenceExpression variable:
@@ -101,22 +93,6 @@ namespace Npgsql
                     return Value(constant.Value);
             }
             throw new NotSupportedException(expression.ExpressionKind.ToString());
-        }
-
-        private static string Operator(DbExpressionKind kind)
-        {
-            switch (kind)
-            {
-                case DbExpressionKind.Equals: return "=";
-                case DbExpressionKind.NotEquals: return "<>";
-                case DbExpressionKind.LessThan: return "<";
-                case DbExpressionKind.LessThanOrEquals: return "<=";
-                case DbExpressionKind.GreaterThan: return ">";
-                case DbExpressionKind.GreaterThanOrEquals: return ">=";
-                case DbExpressionKind.And: return "AND";
-                case DbExpressionKind.Or: return "OR";
-            }
-            throw new NotSupportedException(kind.ToString());
         }
 
         private string Value(object value)
