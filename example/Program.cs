@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Repositories;
 
-// Logs in the users given as arguments (1 and 2 by default) and counts them into today's retention entries 1
-// and 7, then prints what the database holds. A second run updates the same rows.
+// Logs in the users given as arguments (default 1 and 2), counts them into today's retention entries 1 and 7,
+// and prints what is stored; a second run updates the same rows.
 var ids = args.Length > 0 ? args.Select(long.Parse).ToArray() : new long[] { 1, 2 };
 var now = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 var day = now / 86400;

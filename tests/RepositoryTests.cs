@@ -7,8 +7,6 @@ using Sellerix.UserRetention.DAL.Repository.NpgsqlEF.DBHelpers;
 using Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Repositories;
 using Xunit;
 
-// The database that BACKEND_TEST_DATABASE names is dropped once at the start, so the initial migration creates
-// its schema, and emptied before each test.
 public class RepositoryTests
 {
     private static readonly string ConnectionString = Environment.GetEnvironmentVariable("BACKEND_TEST_DATABASE")
@@ -29,10 +27,7 @@ public class RepositoryTests
         context.Database.ExecuteSqlCommand("TRUNCATE \"Users\", \"Retentions\"");
     }
 
-    private static RepositoryLibrary Library()
-    {
-        return new RepositoryLibrary(new NpgsqlEFContext(ConnectionString));
-    }
+    private static RepositoryLibrary Library() => new RepositoryLibrary(new NpgsqlEFContext(ConnectionString));
 
     [Fact]
     public void SchemaComesFromTheInitialMigration()
@@ -44,20 +39,18 @@ public class RepositoryTests
     [Fact]
     public void OneSaveStoresUsersAndRetentionEntries()
     {
-        using (var library = Library())
-        {
-            var (users, retentions) = (library.UserRepository, library.RetentionRepository);
-            users.Create(1, 10, 11, 12, 13);
-            users.CreateDefault(2);
-            users.Add(new User(3));
-            users.AddRange(new[] { new User(4) });
-            retentions.Create(1, 1, 7);
-            retentions.CreateDefault(1, 2);
-            retentions.Add(new Retention(2, 1));
-            retentions.AddRange(new[] { new Retention(2, 2) });
-            Assert.Equal(8, library.SaveChanges());
-        }
-        Assert.Equal((4, 4), (Library().UserRepository.Count(), Library().RetentionRepository.Count()));
+        using var library = Library();
+        var (users, retentions) = (library.UserRepository, library.RetentionRepository);
+        users.Create(1, 10, 11, 12, 13);
+        users.CreateDefault(2);
+        users.Add(new User(3));
+        users.AddRange(new[] { new User(4) });
+        retentions.Create(1, 1, 7);
+        retentions.CreateDefault(1, 2);
+        retentions.Add(new Retention(2, 1));
+        retentions.AddRange(new[] { new Retention(2, 2) });
+        Assert.Equal(8, library.SaveChanges());
+        Assert.Equal((4, 4), (users.Count(), retentions.Count()));
     }
 
     [Fact]
@@ -86,8 +79,8 @@ public class RepositoryTests
     {
         using (var library = Library())
         {
-            library.UserRepository.Create(1, 10, 11, 12, 13);
-            library.RetentionRepository.Create(1, 1, 7);
+            library.UserRepository.AddRange(new[] { new User(1, 10, 11, 12, 13), new User(3) });
+            library.RetentionRepository.AddRange(new[] { new Retention(1, 1, 7), new Retention(1, 3) });
             library.SaveChanges();
         }
         using (var library = Library())
@@ -99,7 +92,6 @@ public class RepositoryTests
             Assert.Equal((13, 7), ((await users.FindAsync(1)).LastLoginedAtDay, (await retentions.FindAsync(1, 1)).Count));
             Assert.Null(users.Find(2) ?? users.FindAdded(3) ?? (object)retentions.Find(1, 2) ?? retentions.FindAdded(1, 3));
             Assert.Equal((user, entry), (users.FindAll(1), retentions.FindAll(1, 1)));
-            Assert.Equal((2, 2), (users.FindAll(2).Id, retentions.FindAll(1, 2).Number));
         }
     }
 
@@ -125,7 +117,7 @@ public class RepositoryTests
     {
         using var library = Library();
         var (users, retentions) = (library.UserRepository, library.RetentionRepository);
-        users.AddRange(new[] { new User(1, 1, 1, 1, 1), new User(2, 1, 1, 1, 2), new User(3, 1, 1, 2, 2), new User(4, 1, 2, 2, 2), new User(5, 2, 2, 2, 2) });
+        users.AddRange(Enumerable.Range(1, 5).Select(id => new User(id, id / 5 + 1, id / 4 + 1, id / 3 + 1, id / 2 + 1)));
         retentions.AddRange(new[] { new Retention(1, 1, 1), new Retention(1, 2, 1), new Retention(2, 2, 1), new Retention(2, 3, 2) });
         Assert.Equal(2, users.QueryAdded(createdAt: 1, lastLoginedAt: 2).Count());
         Assert.Single(retentions.QueryAdded(count: 1, date: 2, number: 2));

@@ -29,4 +29,13 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.DBHelpers
                 .HasKey(entry => new { entry.Date, entry.Number });
         }
     }
+
+    public class NpgsqlEFConfiguration : DbConfiguration
+    {
+        public NpgsqlEFConfiguration()
+        {
+            SetProviderServices("Npgsql", NpgsqlServices.Instance);
+            SetProviderFactory("Npgsql", NpgsqlFactory.Instance);
+        }
+    }
 }

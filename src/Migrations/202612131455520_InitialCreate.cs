@@ -2,7 +2,7 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Migrations
 {
     using System;
     using System.Data.Entity.Migrations;
-    
+
     public partial class InitialCreate : DbMigration
     {
         public override void Up()
@@ -16,7 +16,7 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Migrations
                         Count = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => new { t.Date, t.Number });
-            
+
             CreateTable(
                 "public.Users",
                 c => new
@@ -28,9 +28,9 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Migrations
                         LastLoginedAtDay = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.Id);
-            
+
         }
-        
+
         public override void Down()
         {
             DropTable("public.Users");

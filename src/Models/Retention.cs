@@ -17,11 +17,11 @@ namespace Sellerix.UserRetention.DAL.Models
             Count = count;
         }
 
-        public int Date { get; private set; }
+        public int Date { get; set; }
 
-        public int Number { get; private set; }
+        public int Number { get; set; }
 
-        public int Count { get; private set; }
+        public int Count { get; set; }
 
         public void Update(int? count)
         {

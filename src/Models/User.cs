@@ -16,15 +16,15 @@ namespace Sellerix.UserRetention.DAL.Models
             Update(createdAt, createdAtDay, lastLoginedAt, lastLoginedAtDay);
         }
 
-        public long Id { get; private set; }
+        public long Id { get; set; }
 
-        public int CreatedAt { get; private set; }
+        public int CreatedAt { get; set; }
 
-        public int CreatedAtDay { get; private set; }
+        public int CreatedAtDay { get; set; }
 
-        public int LastLoginedAt { get; private set; }
+        public int LastLoginedAt { get; set; }
 
-        public int LastLoginedAtDay { get; private set; }
+        public int LastLoginedAtDay { get; set; }
 
         public void Update(int? createdAt, int? createdAtDay, int? lastLoginedAt, int? lastLoginedAtDay)
         {

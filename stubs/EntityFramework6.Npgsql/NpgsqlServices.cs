@@ -1,12 +1,14 @@
-// Stand-in for the EntityFramework6.Npgsql package, which no registry here serves: EF6 provider services
-// for PostgreSQL that hand connections and commands on to the real Npgsql package.
+// Stand-in for the EntityFramework6.Npgsql package, which no registry here serves: EF6 provider services and
+// migration SQL for PostgreSQL that hand connections and commands on to the real Npgsql package.
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.Entity.Core;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure.DependencyResolution;
+using System.Data.Entity.Migrations.Model;
 using System.Data.Entity.Migrations.Sql;
 using System.IO;
 using System.Linq;
@@ -49,9 +51,7 @@ namespace Npgsql
             OnServer(connection, name => "CREATE DATABASE " + NpgsqlSqlGenerator.Quote(name));
         }
 
-        /// <summary>
-        /// Runs the statement in the server's maintenance database, with the connection's database name as @name.
-        /// </summary>
+        // Runs sql in the maintenance database, with the connection's database name as @name.
         private static object OnServer(DbConnection connection, Func<string, string> sql)
         {
             var builder = new NpgsqlConnectionStringBuilder(connection.ConnectionString);
@@ -97,6 +97,41 @@ namespace Npgsql
         protected override XmlReader GetDbInformation(string informationType)
         {
             throw new NotSupportedException(informationType);
+        }
+    }
+
+    public class NpgsqlMigrationSqlGenerator : MigrationSqlGenerator
+    {
+        public override IEnumerable<MigrationStatement> Generate(IEnumerable<MigrationOperation> migrationOperations, string providerManifestToken)
+        {
+            ProviderManifest = NpgsqlServices.Instance.GetProviderManifest(providerManifestToken);
+            return migrationOperations.SelectMany(Generate).Select(sql => new MigrationStatement { Sql = sql }).ToList();
+        }
+
+        private IEnumerable<string> Generate(MigrationOperation operation)
+        {
+            switch (operation)
+            {
+                case CreateTableOperation create:
+                    return new[]
+                    {
+                        "CREATE TABLE " + Name(create.Name) + " (" + string.Join(", ", create.Columns.Select(Column))
+                            + ", PRIMARY KEY (" + string.Join(", ", create.PrimaryKey.Columns.Select(NpgsqlSqlGenerator.Quote)) + "))"
+                    };
+                case HistoryOperation history:
+                    return history.CommandTrees.Select(tree => new NpgsqlSqlGenerator(null).Generate(tree));
+            }
+            throw new NotSupportedException(operation.GetType().Name);
+        }
+
+        private static string Name(string name) =>
+            string.Join(".", name.Split('.').Select(NpgsqlSqlGenerator.Quote));
+
+        private string Column(ColumnModel column)
+        {
+            var type = ProviderManifest.GetStoreType(column.TypeUsage).EdmType.Name;
+            return NpgsqlSqlGenerator.Quote(column.Name) + " " + type + (column.MaxLength == null ? "" : "(" + column.MaxLength + ")")
+                + (column.IsNullable == false ? " NOT NULL" : "");
         }
     }
 }

@@ -1,5 +1,5 @@
-// Part of the stand-in for the EntityFramework6.Npgsql package: PostgreSQL text for EF's command trees. Values
-// become parameters, or literals where there is no parameter collection (migrations).
+// Part of the EntityFramework6.Npgsql stand-in: PostgreSQL for EF's command trees. Values become parameters,
+// or literals without a parameter collection (migrations).
 using System;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
@@ -7,15 +7,8 @@ using System.Linq;
 
 namespace Npgsql
 {
-    internal class NpgsqlSqlGenerator
+    internal class NpgsqlSqlGenerator(NpgsqlParameterCollection parameters)
     {
-        private readonly NpgsqlParameterCollection parameters;
-
-        internal NpgsqlSqlGenerator(NpgsqlParameterCollection parameters)
-        {
-            this.parameters = parameters;
-        }
-
         internal static string Quote(string name) =>
             "\"" + name.Replace("\"", "\"\"") + "\"";
 
@@ -31,17 +24,20 @@ namespace Npgsql
                         + " (" + string.Join(", ", clauses.Select(clause => Column(clause.Property))) + ") VALUES ("
                         + string.Join(", ", clauses.Select(clause => Sql(clause.Value))) + ")";
                 case DbUpdateCommandTree update:
-                    return "UPDATE " + From(update.Target.Expression, update.Target.VariableName) + " SET "
+                    return "UPDATE " + From(update.Target) + " SET "
                         + string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(clause => Column(clause.Property) + " = " + Sql(clause.Value)))
                         + " WHERE " + Sql(update.Predicate);
                 case DbDeleteCommandTree delete:
-                    return "DELETE FROM " + From(delete.Target.Expression, delete.Target.VariableName) + " WHERE " + Sql(delete.Predicate);
+                    return "DELETE FROM " + From(delete.Target) + " WHERE " + Sql(delete.Predicate);
             }
             throw new NotSupportedException(tree.CommandTreeKind.ToString());
         }
 
         private static string Column(DbExpression property) =>
             Quote(((DbPropertyExpression)property).Property.Name);
+
+        private string From(DbExpressionBinding input) =>
+            From(input.Expression, input.VariableName);
 
         private string From(DbExpression input, string alias)
         {
@@ -54,15 +50,15 @@ namespace Npgsql
             switch (expression)
             {
                 case DbScanExpression scan:
-                    return Quote(scan.Target.Schema) + "." + Quote(scan.Target.Table ?? scan.Target.Name);
+                    return Quote(scan.Target.Schema) + "." + Quote(scan.Target.Table);
                 case DbFilterExpression filter:
-                    return "SELECT * FROM " + From(filter.Input.Expression, filter.Input.VariableName) + " WHERE " + Sql(filter.Predicate);
+                    return "SELECT * FROM " + From(filter.Input) + " WHERE " + Sql(filter.Predicate);
                 case DbProjectExpression project when project.Projection.ResultType.EdmType is RowType row:
                     return "SELECT " + string.Join(", ", ((DbNewInstanceExpression)project.Projection).Arguments
                             .Select((argument, i) => Sql(argument) + " AS " + Quote(row.Properties[i].Name)))
-                        + " FROM " + From(project.Input.Expression, project.Input.VariableName);
+                        + " FROM " + From(project.Input);
                 case DbSortExpression sort:
-                    return "SELECT * FROM " + From(sort.Input.Expression, sort.Input.VariableName) + " ORDER BY "
+                    return "SELECT * FROM " + From(sort.Input) + " ORDER BY "
                         + string.Join(", ", sort.SortOrder.Select(key => Sql(key.Expression) + (key.Ascending ? "" : " DESC")));
                 case DbLimitExpression limit:
                     return Sql(limit.Argument) + " LIMIT " + Sql(limit.Limit);

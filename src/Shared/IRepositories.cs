@@ -3,4 +3,8 @@ namespace Sellerix.DAL.IRepositories
     public interface IUserRepository
     {
     }
+
+    public interface IRetentionRepository
+    {
+    }
 }

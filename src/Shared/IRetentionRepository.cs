@@ -1,6 +1,0 @@
-namespace Sellerix.DAL.IRepositories
-{
-    public interface IRetentionRepository
-    {
-    }
-}
