@@ -217,8 +217,7 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Repositories
         /// </summary>
         public Retention Remove(int date, int number)
         {
-            var entry = Find(date, number);
-            return Remove(entry);
+            return Remove(Find(date, number));
         }
 
         /// <summary>

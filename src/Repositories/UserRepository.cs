@@ -247,8 +247,7 @@ namespace Sellerix.UserRetention.DAL.Repository.NpgsqlEF.Repositories
         /// </summary>
         public User Remove(long id)
         {
-            var entry = Find(id);
-            return Remove(entry);
+            return Remove(Find(id));
         }
 
         /// <summary>
